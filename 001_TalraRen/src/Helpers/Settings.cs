@@ -1,0 +1,30 @@
+using Plugin.Settings;
+using Plugin.Settings.Abstractions;
+
+namespace TalraRen.Helpers
+{
+    /// <summary>
+    /// This is the Settings static class that can be used in your Core solution or in any
+    /// of your client applications. All settings are laid out the same exact way with getters
+    /// and setters. 
+    /// </summary>
+    public static class Settings
+    {
+        /// <summary>
+        /// Stores the chosen station's mount so the choice survives a restart.
+        /// </summary>
+        private const string CurrentRadioStationMountKey = "currentRadioStationMount_key";
+        static readonly string CurrentRadioStationMountDefault = "PROGRAM1";
+        private static ISettings AppSettings => CrossSettings.Current;
+
+        /// <summary>
+        /// Falls back to PROGRAM1 when nothing has been saved yet. Setting a value writes it
+        /// straight to platform storage.
+        /// </summary>
+        public static string CurrentRadioStationMount
+        {
+            get => AppSettings.GetValueOrDefault(CurrentRadioStationMountKey, CurrentRadioStationMountDefault);
+            set => AppSettings.AddOrUpdateValue(CurrentRadioStationMountKey, value);
+        }
+    }
+}
