@@ -15,6 +15,8 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Dependency(typeof(TalraRen.Droid.MainActivity))]
+
 namespace TalraRen.Droid
 {
     /// <summary>

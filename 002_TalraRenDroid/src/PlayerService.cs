@@ -30,7 +30,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "prvi.png",
                     Url = "http://radio.broadcaster.example/prvi-program/",
                     RadioStationSlug = "prvi-program",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/PROGRAM1AAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -39,7 +39,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "drugi.png",
                     Url = "http://radio.broadcaster.example/drugi-program",
                     RadioStationSlug = "drugi-program",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/PROGRAM2AAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -48,7 +48,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "treci.png",
                     Url = "http://radio.broadcaster.example/treci-program/",
                     RadioStationSlug = "treci-program",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/PROGRAM3AAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -57,7 +57,7 @@ namespace TalraRen.Droid
                     StationLogoPath = string.Empty,
                     Url = string.Empty,
                     RadioStationSlug = string.Empty,
-                    RadioStationCellType = Models.RadioStationCellType.SEPARATOR
+                    RadioStationCellType = Models.RadioStationCellType.Separator
                 },
                 new Models.RadioStation{
                     StationName = "Radio Dubrovnik",
@@ -65,7 +65,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "dubrovnik.png",
                     Url = "http://radio.broadcaster.example/radio-dubrovnik/",
                     RadioStationSlug = "radio-dubrovnik",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/DUBROVNIKAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -74,7 +74,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "knin.png",
                     Url = "http://radio.broadcaster.example/radio-knin/",
                     RadioStationSlug = "radio-knin",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/KNINAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -83,7 +83,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "osijek.png",
                     Url = "http://radio.broadcaster.example/radio-osijek/",
                     RadioStationSlug = "radio-osijek",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/OSIJEKAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -92,7 +92,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "pula.png",
                     Url = "http://radio.broadcaster.example/radio-pula/",
                     RadioStationSlug = "radio-pula",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/PULAAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -101,7 +101,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "rijeka.png",
                     Url = "http://radio.broadcaster.example/radio-rijeka/",
                     RadioStationSlug = "radio-rijeka",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/RIJEKAAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -110,7 +110,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "sljeme.png",
                     Url = "http://radio.broadcaster.example/radio-sljeme/",
                     RadioStationSlug = "radio-sljeme",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/SLJEMEAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -119,7 +119,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "split.png",
                     Url = "http://radio.broadcaster.example/radio-split/",
                     RadioStationSlug = "radio-split",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/SPLITAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -128,7 +128,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "zadar.png",
                     Url = "http://radio.broadcaster.example/radio-zadar/",
                     RadioStationSlug = "radio-zadar",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/ZADARAAC.m3u8"
                 },
                 new Models.RadioStation{
@@ -137,7 +137,7 @@ namespace TalraRen.Droid
                     StationLogoPath = string.Empty,
                     Url = string.Empty,
                     RadioStationSlug = string.Empty,
-                    RadioStationCellType = Models.RadioStationCellType.SEPARATOR
+                    RadioStationCellType = Models.RadioStationCellType.Separator
                 },
                 new Models.RadioStation{
                     StationName = "Glas Hrvatske",
@@ -145,7 +145,7 @@ namespace TalraRen.Droid
                     StationLogoPath = "glas.png",
                     Url = "http://voice.broadcaster.example/hr/",
                     RadioStationSlug = "glas-hrvatske",
-                    RadioStationCellType = Models.RadioStationCellType.DATA,
+                    RadioStationCellType = Models.RadioStationCellType.RadioStation,
                     HlsStreamUrl = "http://playerservices.streamtheworld.com/api/livestream-redirect/VOICEOFCROATIAAAC.m3u8"
                 },
             };

@@ -15,6 +15,13 @@ namespace TalraRen.Helpers
         /// </summary>
         private const string CurrentRadioStationMountKey = "currentRadioStationMount_key";
         static readonly string CurrentRadioStationMountDefault = "PROGRAM1";
+        /// <summary>
+        /// The radio's show-info API and playlist socket; a run points them at another server.
+        /// </summary>
+        private const string RadioApiUrlKey = "radioApiUrl_key";
+        static readonly string RadioApiUrlDefault = "https://radio.example/api/stream/";
+        private const string RadioWebSocketUrlKey = "radioWebSocketUrl_key";
+        static readonly string RadioWebSocketUrlDefault = "ws://radio.example:8080/ws/";
         private static ISettings AppSettings => CrossSettings.Current;
 
         /// <summary>
@@ -25,6 +32,18 @@ namespace TalraRen.Helpers
         {
             get => AppSettings.GetValueOrDefault(CurrentRadioStationMountKey, CurrentRadioStationMountDefault);
             set => AppSettings.AddOrUpdateValue(CurrentRadioStationMountKey, value);
+        }
+
+        public static string RadioApiUrl
+        {
+            get => AppSettings.GetValueOrDefault(RadioApiUrlKey, RadioApiUrlDefault);
+            set => AppSettings.AddOrUpdateValue(RadioApiUrlKey, value);
+        }
+
+        public static string RadioWebSocketUrl
+        {
+            get => AppSettings.GetValueOrDefault(RadioWebSocketUrlKey, RadioWebSocketUrlDefault);
+            set => AppSettings.AddOrUpdateValue(RadioWebSocketUrlKey, value);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using FFImageLoading.Forms;
 using TalraRen.Cells;
+using TalraRen.Services;
 using Xamarin.Forms;
 
 namespace TalraRen.Pages
@@ -15,7 +16,7 @@ namespace TalraRen.Pages
         {
             BindingContext = App.DataService;
             BackgroundColor = Color.White;
-            SetBinding(TitleProperty, nameof(DataService.CurrentRadioStationPageTitle));
+            this.SetBinding(TitleProperty, nameof(DataService.CurrentRadioStationPageTitle));
             
             // Rows top to bottom: 200 for the show image, 40 for the schedule line, 100 for the
             // play/pause buttons, the rest for the track list.

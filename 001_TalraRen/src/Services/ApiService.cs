@@ -1,6 +1,7 @@
 using System.Net.Http;
 using System.Threading.Tasks;
 using TalraRen.DTOs;
+using TalraRen.Helpers;
 using Newtonsoft.Json;
 
 namespace TalraRen.Services
@@ -19,7 +20,7 @@ namespace TalraRen.Services
         public async Task<CurrentlyStreamingDto> GetCurrentlyStreamingInfo(string radio)
         {
             var response =
-                await _client.PostAsync("https://radio.example/api/stream/",
+                await _client.PostAsync(Settings.RadioApiUrl,
                     new StringContent("command=get_stream_info&channel=" + radio));
 
             // A non-success status throws HttpRequestException before the body is parsed.

@@ -23,7 +23,7 @@ namespace TalraRen.Services
         private bool _appSuspended;
         private CancellationTokenSource _cts;
         private ClientWebSocket _webSocketClient;
-        private const string WebSocketUrl = "ws://radio.example:8080/ws/";
+        private static string WebSocketUrl => Settings.RadioWebSocketUrl;
         private readonly ApiService _apiService;
 
         private RadioStation _currentRadioStation;
@@ -502,7 +502,8 @@ namespace TalraRen.Services
 
         /// <summary>
         /// Returning false ends this timer. The suspended check comes first, so no reconnect
-        /// happens in the background.
+        /// happens in the background. A reconnect hands over to the watchdog that StartWebhook
+        /// starts, so this one ends.
         /// </summary>
         private bool CheckWebhook()
         {
@@ -518,6 +519,7 @@ namespace TalraRen.Services
                 {
                     KillWebhook();
                     StartWebhook();
+                    return false;
                 }
             }
 
