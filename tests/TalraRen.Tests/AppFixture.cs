@@ -55,7 +55,8 @@ namespace TalraRen.Tests
             _server.Start();
             Settings.RadioApiUrl = $"http://127.0.0.1:{port}/api/stream/";
             Settings.RadioWebSocketUrl = $"ws://127.0.0.1:{port}/ws/";
-            MainThread.Invoke(() => Forms.Init(null, null));
+            // The platform as MainActivity starts it, for the rules' tests that make a DataService.
+            MainThread.Invoke(() => Forms.Init(new TalraRen.Droid.MainActivity(), null));
         }
 
         public void Dispose()
