@@ -80,6 +80,20 @@ namespace TalraRen.Tests
         }
 
         [Fact]
+        public void TheSocketWatchdog_EndsWhenItHandsOverToANewOne_AndWhenTheAppSleeps()
+        {
+            var service = MainThread.Invoke(() => new DataService());
+            var checkWebhook = typeof(DataService).GetMethod("CheckWebhook", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            service.IsPlaying = true;
+            Assert.False((bool)checkWebhook.Invoke(service, null));
+            service.IsPlaying = false;
+            Assert.True((bool)checkWebhook.Invoke(service, null));
+            service.StopWebStuff();
+            Assert.False((bool)checkWebhook.Invoke(service, null));
+        }
+
+        [Fact]
         public void SetCurrentStation_DoesNothingForTheStationPlaying_AndRestartsItWhenPaused()
         {
             Launch();
