@@ -130,10 +130,7 @@ namespace Android.App
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
         }
-
-        public string Id { get; }
     }
 
     public class Notification
@@ -189,9 +186,8 @@ namespace Android.App
     {
         internal static readonly NotificationManager Instance = new NotificationManager();
         readonly Dictionary<int, Notification> _posted = new Dictionary<int, Notification>();
-        readonly HashSet<string> _channels = new HashSet<string>();
 
-        public IReadOnlyCollection<Notification> Posted
+        internal IReadOnlyCollection<Notification> Posted
         {
             get
             {
@@ -202,8 +198,6 @@ namespace Android.App
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            lock (_channels)
-                _channels.Add(channel.Id);
         }
 
         internal void Notify(int id, Notification notification)

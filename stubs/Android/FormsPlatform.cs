@@ -184,8 +184,6 @@ namespace Xamarin.Forms.Platform.Android
         public static int TabLayoutResource { get; set; }
         public static int ToolbarResource { get; set; }
 
-        public Page MainPage => _application?.MainPage;
-
         protected void LoadApplication(Application application)
         {
             _application = application;
