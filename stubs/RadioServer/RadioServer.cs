@@ -92,9 +92,12 @@ namespace RadioStandIn
                 }
                 else if (context.Request.Url.AbsolutePath == "/api/stream/" && context.Request.HttpMethod == "POST")
                 {
-                    var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+                    // The fields are read from a form-encoded body only, as a form parser does.
+                    var body = context.Request.ContentType?.StartsWith("application/x-www-form-urlencoded") == true
+                        ? await new StreamReader(context.Request.InputStream).ReadToEndAsync()
+                        : "";
                     var form = body.Split('&').Select(pair => pair.Split('=', 2))
-                        .ToDictionary(pair => Uri.UnescapeDataString(pair[0]), pair => pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : "");
+                        .ToDictionary(pair => WebUtility.UrlDecode(pair[0]), pair => pair.Length > 1 ? WebUtility.UrlDecode(pair[1]) : "");
                     if (!form.TryGetValue("command", out var command) || command != "get_stream_info")
                         await Reply(context, 400, new { error = "unknown command" });
                     else if (!form.TryGetValue("channel", out var slug) || !_channels.TryGetValue(slug, out var channel))

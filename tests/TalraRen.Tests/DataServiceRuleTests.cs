@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using AndroidHost;
 using TalraRen.DTOs;
 using TalraRen.Helpers;
@@ -22,7 +26,7 @@ namespace TalraRen.Tests
         }
 
         [Fact]
-        public void AddPlayedTracks_RebuildsForSeveralNew_PutsOneNewOnTop_DropsOneIntoAnEmptyList_KeepsDuplicatesOnce()
+        public void AddPlayedTracks_RebuildsForSeveralNewOrAnEmptyList_PutsOneNewOnTop_KeepsDuplicatesOnce()
         {
             var service = NewDataService();
             var add = typeof(DataService).GetMethod("AddPlayedTracks", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -31,7 +35,8 @@ namespace TalraRen.Tests
             string Titles() => string.Join(",", service.PlayedTracks.Select(track => track.Title));
 
             add.Invoke(service, new object[] { new List<PlayedTrack> { Track("Libar", 0) } });
-            Assert.Equal("", Titles());
+            Assert.Equal("Libar", Titles());
+            Assert.False(service.IsLoadingPlayedTracks);
 
             add.Invoke(service, new object[] { new List<PlayedTrack> { Track("Libar", 1), Track("Cesarica", 0), Track("Libar", 1) } });
             Assert.Equal("Libar,Cesarica", Titles());
@@ -80,17 +85,74 @@ namespace TalraRen.Tests
         }
 
         [Fact]
-        public void TheSocketWatchdog_EndsWhenItHandsOverToANewOne_AndWhenTheAppSleeps()
+        public void TheSocketWatchdog_LeavesASocketConnecting_ReconnectsOnceASecondHoweverOftenPlayed_AndEndsInTheBackground()
         {
-            var service = MainThread.Invoke(() => new DataService());
-            var checkWebhook = typeof(DataService).GetMethod("CheckWebhook", BindingFlags.NonPublic | BindingFlags.Instance);
+            // A socket server that answers nobody while it holds, then refuses everyone.
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var held = new List<TcpClient>();
+            var holding = true;
+            void Refuse(TcpClient client)
+            {
+                client.GetStream().Read(new byte[4096]);
+                client.GetStream().Write("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n"u8);
+                client.Close();
+            }
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    var client = server.AcceptTcpClient();
+                    lock (held)
+                    {
+                        held.Add(client);
+                        if (!holding)
+                            Task.Run(() => Refuse(client));
+                    }
+                }
+            });
+            int Connections()
+            {
+                lock (held)
+                    return held.Count;
+            }
+            var webSocketUrl = Settings.RadioWebSocketUrl;
+            Settings.RadioWebSocketUrl = $"ws://127.0.0.1:{((IPEndPoint)server.LocalEndpoint).Port}/ws/";
+            try
+            {
+                var phone = Launch();
+                for (var play = 0; play < 4; play++)
+                {
+                    MainThread.Invoke(() => App.DataService.PlayRadio());
+                    Thread.Sleep(250);
+                }
+                Eventually(() => Connections() > 0);
+                Thread.Sleep(500);
+                var connections = Connections();
+                Thread.Sleep(2500);
+                Assert.Equal(connections, Connections());
 
-            service.IsPlaying = true;
-            Assert.False((bool)checkWebhook.Invoke(service, null));
-            service.IsPlaying = false;
-            Assert.True((bool)checkWebhook.Invoke(service, null));
-            service.StopWebStuff();
-            Assert.False((bool)checkWebhook.Invoke(service, null));
+                lock (held)
+                {
+                    holding = false;
+                    held.ForEach(client => Task.Run(() => Refuse(client)));
+                }
+                Thread.Sleep(500);
+                connections = Connections();
+                Thread.Sleep(3000);
+                Assert.InRange(Connections() - connections, 1, 5);
+
+                phone.Run("home");
+                Thread.Sleep(1500);
+                connections = Connections();
+                Thread.Sleep(2000);
+                Assert.Equal(connections, Connections());
+            }
+            finally
+            {
+                Settings.RadioWebSocketUrl = webSocketUrl;
+                server.Stop();
+            }
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using AndroidHost;
 using TalraRen.Helpers;
 using Xunit;
@@ -30,6 +32,8 @@ namespace TalraRen.Tests
         {
             var phone = Launch();
             var tracks = App.DataService.PlayedTracks;
+            var changesOffTheMainThread = 0;
+            tracks.CollectionChanged += (sender, e) => changesOffTheMainThread += MainThread.IsCurrent ? 0 : 1;
 
             Eventually(() => !App.DataService.IsLoadingPlayedTracks && tracks.Count > 10);
             Assert.DoesNotContain("(loading...)", phone.Screen());
@@ -40,6 +44,7 @@ namespace TalraRen.Tests
             Assert.InRange(added.Count, 2, 3);
             Assert.All(added, track => Assert.NotEqual(0, int.Parse(track.Title.Split(' ')[1]) % 3));
             Assert.True(added[0].TimeStart > added[1].TimeStart);
+            Assert.Equal(0, changesOffTheMainThread);
         }
 
         [Fact]
@@ -63,6 +68,39 @@ namespace TalraRen.Tests
             {
                 Settings.RadioApiUrl = apiUrl;
                 Settings.RadioWebSocketUrl = webSocketUrl;
+            }
+        }
+
+        [Fact]
+        public void ASocketDroppedByTheServer_IsReported()
+        {
+            // A socket server that drops each socket soon after it opens.
+            var port = FreePort();
+            var server = new HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await server.GetContextAsync();
+                    await context.AcceptWebSocketAsync(null);
+                    await Task.Delay(300);
+                    context.Response.Abort();
+                }
+            });
+            var webSocketUrl = Settings.RadioWebSocketUrl;
+            Settings.RadioWebSocketUrl = $"ws://127.0.0.1:{port}/ws/";
+            try
+            {
+                var mark = Mark;
+                Launch();
+                Eventually(() => PrintedSince(mark).Contains("AppCenter: error tracked: WebSocketException"), 5);
+            }
+            finally
+            {
+                Settings.RadioWebSocketUrl = webSocketUrl;
+                server.Close();
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using TalraRen.DTOs;
@@ -21,7 +22,11 @@ namespace TalraRen.Services
         {
             var response =
                 await _client.PostAsync(Settings.RadioApiUrl,
-                    new StringContent("command=get_stream_info&channel=" + radio));
+                    new FormUrlEncodedContent(new Dictionary<string, string>
+                    {
+                        { "command", "get_stream_info" },
+                        { "channel", radio }
+                    }));
 
             // A non-success status throws HttpRequestException before the body is parsed.
             response.EnsureSuccessStatusCode();

@@ -21,6 +21,7 @@ namespace TalraRen.Services
     public class DataService : INotifyPropertyChanged
     {
         private bool _appSuspended;
+        private bool _isCheckingWebhook;
         private CancellationTokenSource _cts;
         private ClientWebSocket _webSocketClient;
         private static string WebSocketUrl => Settings.RadioWebSocketUrl;
@@ -354,9 +355,13 @@ namespace TalraRen.Services
                 || !IsPlaying)
                 return;
 
-            // A watchdog runs every second and reconnects when the socket is not Open. It stops
-            // itself once the app is suspended.
-            Device.StartTimer(TimeSpan.FromSeconds(1), CheckWebhook);
+            // A watchdog runs every second and reconnects when the socket is neither Open nor
+            // Connecting. Only one runs at a time, and it stops itself once the app is suspended.
+            if (!_isCheckingWebhook)
+            {
+                _isCheckingWebhook = true;
+                Device.StartTimer(TimeSpan.FromSeconds(1), CheckWebhook);
+            }
 
             try
             {
@@ -389,11 +394,15 @@ namespace TalraRen.Services
                 _webSocketClient = new ClientWebSocket();
             }
 
+            // The loop keeps the socket and token made here, so a later StartWebhook or
+            // KillWebhook, which replace the fields, ends it and never hands it the new socket.
+            var webSocketClient = _webSocketClient;
+            var cts = _cts;
             Task.Run(async () =>
             {
                 try
                 {
-                    await _webSocketClient.ConnectAsync(new Uri(WebSocketUrl), _cts.Token);
+                    await webSocketClient.ConnectAsync(new Uri(WebSocketUrl), cts.Token);
 
                     // The slug is read after the connect, so it is the station current at that
                     // moment. The channel subscription is sent first, then a request for up to 100
@@ -407,8 +416,8 @@ namespace TalraRen.Services
                     var msgBytes = Encoding.UTF8.GetBytes(subscriptionMessage);
                     var outputBuffer = new ArraySegment<byte>(msgBytes);
 
-                    await _webSocketClient.SendAsync(outputBuffer,
-                        WebSocketMessageType.Text, true, _cts.Token);
+                    await webSocketClient.SendAsync(outputBuffer,
+                        WebSocketMessageType.Text, true, cts.Token);
 
                     var playlistMessage = JsonConvert.SerializeObject(new
                     {
@@ -419,12 +428,14 @@ namespace TalraRen.Services
                     var playlistMsgBytes = Encoding.UTF8.GetBytes(playlistMessage);
                     var playlistBuffer = new ArraySegment<byte>(playlistMsgBytes);
 
-                    await _webSocketClient.SendAsync(playlistBuffer,
+                    await webSocketClient.SendAsync(playlistBuffer,
                         WebSocketMessageType.Text, true,
-                        _cts.Token);
+                        cts.Token);
 
 
-                    while (!_cts.IsCancellationRequested)
+                    // A closed or aborted socket ends the loop, and the watchdog reconnects.
+                    while (!cts.IsCancellationRequested
+                           && webSocketClient.State == WebSocketState.Open)
                     {
                         try
                         {
@@ -440,7 +451,7 @@ namespace TalraRen.Services
                             {
                                 // Reading stops at the end of the message or on a zero-count read.
                                 // A close frame has count 0, so it leaves the stream empty.
-                                while ((receiveResult = await _webSocketClient.ReceiveAsync(inputBuffer, _cts.Token))
+                                while ((receiveResult = await webSocketClient.ReceiveAsync(inputBuffer, cts.Token))
                                        .Count > 0)
                                 {
                                     ms.Write(inputBuffer.Array, inputBuffer.Offset, receiveResult.Count);
@@ -462,13 +473,14 @@ namespace TalraRen.Services
                                     switch (contentMessage?.Cmd?.ToLowerInvariant())
                                     {
                                         // The initial playlist reply goes to AddPlayedTracks as
-                                        // one batch, which usually rebuilds the list.
+                                        // one batch, which usually rebuilds the list. The list is
+                                        // bound to the page, so it changes on the main thread only.
                                         case "on_get_playlist":
                                             {
                                                 var items = contentMessage?.Data?.Items?
                                                     .Select(x => new PlayedTrack(x));
                                                 if (items != null)
-                                                    AddPlayedTracks(items.ToList());
+                                                    Device.BeginInvokeOnMainThread(() => AddPlayedTracks(items.ToList()));
                                             }
                                             break;
                                         case "on_playlist_update":
@@ -479,7 +491,8 @@ namespace TalraRen.Services
                                                 if (message != null && message.Type == 1)
                                                 {
                                                     var newPlayedTrack = new PlayedTrack(message);
-                                                    AddPlayedTracks(new List<PlayedTrack> { newPlayedTrack });
+                                                    Device.BeginInvokeOnMainThread(() =>
+                                                        AddPlayedTracks(new List<PlayedTrack> { newPlayedTrack }));
                                                 }
                                             }
                                             break;
@@ -489,8 +502,9 @@ namespace TalraRen.Services
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception exc) when (!cts.IsCancellationRequested)
                         {
+                            App.ReportException(exc);
                         }
                     }
                 }
@@ -502,24 +516,24 @@ namespace TalraRen.Services
 
         /// <summary>
         /// Returning false ends this timer. The suspended check comes first, so no reconnect
-        /// happens in the background. A reconnect hands over to the watchdog that StartWebhook
-        /// starts, so this one ends.
+        /// happens in the background.
         /// </summary>
         private bool CheckWebhook()
         {
             if (_appSuspended)
-                return false;
+                return _isCheckingWebhook = false;
 
             if (IsPlaying)
             {
-                // The socket is set to null by KillWebhook, or may be in a non-Open state after a
-                // drop. Either case triggers a full teardown and a new connection.
+                // The socket is set to null by KillWebhook, or may be closed or aborted after a
+                // drop. Either case triggers a full teardown and a new connection, while a socket
+                // still connecting is left to finish.
                 if (_webSocketClient == null
-                    || _webSocketClient.State != WebSocketState.Open)
+                        || (_webSocketClient.State != WebSocketState.Open
+                        && _webSocketClient.State != WebSocketState.Connecting))
                 {
                     KillWebhook();
                     StartWebhook();
-                    return false;
                 }
             }
 
@@ -694,13 +708,13 @@ namespace TalraRen.Services
             try
             {
                 // The work depends on how many incoming tracks are not yet shown. With more than
-                // one, the whole list is rebuilt. With exactly one and a non-empty list, it goes
-                // on top. With one and an empty list, it is dropped. With none, nothing changes.
+                // one, or one and an empty list, the whole list is rebuilt. With exactly one and a
+                // non-empty list, it goes on top. With none, nothing changes.
                 var newPlayedTracks = playedTracks
                     .Where(x => !PlayedTracks.Any(y => y.Equals(x)))
                     .ToList();
 
-                if (newPlayedTracks.Count > 1)
+                if (newPlayedTracks.Count > 1 || (newPlayedTracks.Count == 1 && !PlayedTracks.Any()))
                 {
                     ClearPlayedTracksCollection();
 
