@@ -529,7 +529,7 @@ namespace TalraRen.Services
                 // drop. Either case triggers a full teardown and a new connection, while a socket
                 // still connecting is left to finish.
                 if (_webSocketClient == null
-                        || (_webSocketClient.State != WebSocketState.Open
+                    || (_webSocketClient.State != WebSocketState.Open
                         && _webSocketClient.State != WebSocketState.Connecting))
                 {
                     KillWebhook();
@@ -728,7 +728,7 @@ namespace TalraRen.Services
 
                     AddPlayedTracksToCollection(groupedPlayedTracks);
                 }
-                else if (newPlayedTracks.Count == 1 && PlayedTracks.Any())
+                else if (newPlayedTracks.Count == 1)
                 {
                     var possiblyNewPlayedTrack = newPlayedTracks.ElementAt(0);
                     // This second check guards against a track added by another message since the
