@@ -160,7 +160,7 @@ namespace TalraRen.Droid
             if (intent?.Action == "TalraRen.action.START_SERVICE")
             {
                 var stationMount = intent.GetStringExtra("StationMount");
-                // An unknown or null mount matches no DATA row and leaves playback untouched. An
+                // An unknown or null mount matches no station and leaves playback untouched. An
                 // empty mount matches the first separator, whose null HlsStreamUrl would reach
                 // Uri.Parse.
                 _currentRadioStation = _radioStations.FirstOrDefault(x => x.StationMount == stationMount);
@@ -263,7 +263,7 @@ namespace TalraRen.Droid
                 Notification notification = null;
                 // API level 26 and above requires a notification channel; creating an existing
                 // channel again is harmless, so this can run on every station change.
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     NotificationManager notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
                     // Low importance shows the notification without making a sound each time the
