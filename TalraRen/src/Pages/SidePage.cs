@@ -46,7 +46,7 @@ namespace TalraRen.Pages
             // Keeps the menu clear of the notch and status bar on iOS; other platforms ignore it.
             On<iOS>().SetUseSafeArea(true);
                 
-            if (Device.RuntimePlatform.Equals("iOS"))
+            if (Device.RuntimePlatform.Equals(Device.iOS))
             {
                 Icon = new FileImageSource()
                 {

@@ -22,9 +22,8 @@ namespace TalraRen.Views
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (item is RadioStation)
+            if (item is RadioStation station)
             {
-                var station = (RadioStation)item;
                 // Separators are checked first, so they get the same cell on every platform.
                 if (station.RadioStationCellType.Equals(RadioStationCellType.Separator))
                 {
@@ -32,7 +31,7 @@ namespace TalraRen.Views
                 }
 
                 // Any platform other than iOS gets the Android cell.
-                return Xamarin.Forms.Device.RuntimePlatform.Equals("iOS") ? _iosDataTemplate : _androidDataTemplate;
+                return Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS) ? _iosDataTemplate : _androidDataTemplate;
             }
 
             // Items that are not a RadioStation get no template.
