@@ -45,7 +45,7 @@ namespace TalraRen.Pages
              
             // The huge WidthRequest with AspectFit lets the image take the full row width while
             // the 182 height keeps it inside the 200 row after the 9 margin on each side.
-            var bandImage = new CachedImage()
+            var showImage = new CachedImage()
             {
                 Margin = new Thickness(9),
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -56,14 +56,14 @@ namespace TalraRen.Pages
                 Aspect = Aspect.AspectFit
             };
 
-            bandImage.GestureRecognizers.Add(new TapGestureRecognizer()
+            showImage.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(OpenCurrentShowInfo)
             });
 
-            bandImage.SetBinding(CachedImage.SourceProperty, nameof(DataService.CurrentShowImageUrl));
+            showImage.SetBinding(CachedImage.SourceProperty, nameof(DataService.CurrentShowImageUrl));
 
-            grid.Children.Add(bandImage, 0, 0);
+            grid.Children.Add(showImage, 0, 0);
 
             var showDescriptionLabel = new Label()
             {
