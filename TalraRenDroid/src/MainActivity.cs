@@ -66,10 +66,10 @@ namespace TalraRen.Droid
                 // Using the application context ties the service to the process rather than to
                 // this activity's lifetime.
                 var context = CrossCurrentActivity.Current.Activity.ApplicationContext;
-                var myService = new Intent(context, typeof(PlayerService));
-                myService.SetAction("TalraRen.action.START_SERVICE");
-                myService.PutExtra("StationMount", stationMount);
-                context.StartService(myService);
+                var serviceIntent = new Intent(context, typeof(PlayerService));
+                serviceIntent.SetAction("TalraRen.action.START_SERVICE");
+                serviceIntent.PutExtra("StationMount", stationMount);
+                context.StartService(serviceIntent);
 
                 return true;
             }
@@ -85,11 +85,11 @@ namespace TalraRen.Droid
             try
             {
                 var context = CrossCurrentActivity.Current.Activity.ApplicationContext;
-                var myService = new Intent(context, typeof(PlayerService));
-                myService.SetAction("TalraRen.action.STOP_SERVICE");
+                var serviceIntent = new Intent(context, typeof(PlayerService));
+                serviceIntent.SetAction("TalraRen.action.STOP_SERVICE");
                 // StopService ends the service directly, so the service's OnDestroy releases the
                 // player; the action set above is not delivered to OnStartCommand.
-                context.StopService(myService);
+                context.StopService(serviceIntent);
 
                 return true;
             }
