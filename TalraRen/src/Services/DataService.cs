@@ -21,7 +21,7 @@ namespace TalraRen.Services
     public class DataService : INotifyPropertyChanged
     {
         private bool _appSuspended;
-        private bool _isCheckingWebhook;
+        private bool _isCheckingWebSocket;
         private CancellationTokenSource _cts;
         private ClientWebSocket _webSocketClient;
         private static string WebSocketUrl => Settings.RadioWebSocketUrl;
@@ -335,7 +335,7 @@ namespace TalraRen.Services
         {
             _appSuspended = false;
             Device.StartTimer(TimeSpan.FromSeconds(1), FetchShowInfo);
-            StartWebhook();
+            StartWebSocket();
         }
 
         /// <summary>
@@ -344,10 +344,10 @@ namespace TalraRen.Services
         public void StopWebStuff()
         {
             _appSuspended = true;
-            KillWebhook();
+            KillWebSocket();
         }
 
-        private void StartWebhook()
+        private void StartWebSocket()
         {
             // The socket is opened only while a station is set and playing. PlayRadio calls this
             // after IsPlaying is updated, so a failed play opens nothing.
@@ -357,10 +357,10 @@ namespace TalraRen.Services
 
             // A watchdog runs every second and reconnects when the socket is neither Open nor
             // Connecting. Only one runs at a time, and it stops itself once the app is suspended.
-            if (!_isCheckingWebhook)
+            if (!_isCheckingWebSocket)
             {
-                _isCheckingWebhook = true;
-                Device.StartTimer(TimeSpan.FromSeconds(1), CheckWebhook);
+                _isCheckingWebSocket = true;
+                Device.StartTimer(TimeSpan.FromSeconds(1), CheckWebSocket);
             }
 
             try
@@ -394,8 +394,8 @@ namespace TalraRen.Services
                 _webSocketClient = new ClientWebSocket();
             }
 
-            // The loop keeps the socket and token made here, so a later StartWebhook or
-            // KillWebhook, which replace the fields, ends it and never hands it the new socket.
+            // The loop keeps the socket and token made here, so a later StartWebSocket or
+            // KillWebSocket, which replace the fields, ends it and never hands it the new socket.
             var webSocketClient = _webSocketClient;
             var cts = _cts;
             Task.Run(async () =>
@@ -518,22 +518,22 @@ namespace TalraRen.Services
         /// Returning false ends this timer. The suspended check comes first, so no reconnect
         /// happens in the background.
         /// </summary>
-        private bool CheckWebhook()
+        private bool CheckWebSocket()
         {
             if (_appSuspended)
-                return _isCheckingWebhook = false;
+                return _isCheckingWebSocket = false;
 
             if (IsPlaying)
             {
-                // The socket is set to null by KillWebhook, or may be closed or aborted after a
+                // The socket is set to null by KillWebSocket, or may be closed or aborted after a
                 // drop. Either case triggers a full teardown and a new connection, while a socket
                 // still connecting is left to finish.
                 if (_webSocketClient == null
                     || (_webSocketClient.State != WebSocketState.Open
                         && _webSocketClient.State != WebSocketState.Connecting))
                 {
-                    KillWebhook();
-                    StartWebhook();
+                    KillWebSocket();
+                    StartWebSocket();
                 }
             }
 
@@ -541,10 +541,10 @@ namespace TalraRen.Services
         }
 
         /// <summary>
-        /// Both fields are nulled, so CheckWebhook and later null-conditional calls see "no
+        /// Both fields are nulled, so CheckWebSocket and later null-conditional calls see "no
         /// connection". The teardown can safely run twice.
         /// </summary>
-        private void KillWebhook()
+        private void KillWebSocket()
         {
             try
             {
@@ -645,7 +645,7 @@ namespace TalraRen.Services
             var result = _radioService?.PlayRadio(CurrentRadioStation?.StationMount) ?? false;
             IsPlaying = result;
             // The socket restarts on every play, so it subscribes to the newly chosen station.
-            StartWebhook();
+            StartWebSocket();
             return result;
         }
 
@@ -655,7 +655,7 @@ namespace TalraRen.Services
             // IsPlaying is cleared only when the stop succeeded. A failed stop leaves the player
             // marked as playing, although the socket is still closed.
             IsPlaying = !result;
-            KillWebhook();
+            KillWebSocket();
             return result;
         }
 
